@@ -1,0 +1,88 @@
+using UnityEngine;
+
+namespace KhmerAdventure.World
+{
+    /// <summary>
+    /// Lays out the village. Kept as plain coordinates so the level is easy to
+    /// rearrange: everything the player sees or walks into is placed here.
+    /// </summary>
+    public static class VillageBuilder
+    {
+        // Draw order (negative renders first / behind)
+        private const int GroundOrder = -100;
+        /// <summary>
+        /// Higher orders draw on top. Objects placed without an order use 0, so they draw above all
+        /// ground layers.
+        /// </summary>
+        private const int PathOrder = -95;
+        private const int FieldOrder = -90;
+        private const int PondOrder = -50;
+
+        /// <summary>World-space bounds of the walkable village.</summary>
+        public static readonly Rect Bounds = new Rect(-22f, -16f, 44f, 32f);
+
+        /// <summary>
+        /// Each id must be a key in SpriteFactory's npc table, or the figure gets the player
+        /// sprite.
+        /// </summary>
+        public static readonly (string id, Vector2 spot)[] NpcSpots =
+        {
+            ("yeay_sophea", new Vector2(-4.2f, 2.4f)),
+            ("ta_vuthy", new Vector2(8.6f, 2.4f))
+        };
+
+        /// <summary>(objective id, icon, position)</summary>
+        public static readonly (string id, string icon, Vector2 at)[] Pickups =
+        {
+            ("lotus_1", "lotus", new Vector2(-15.4f, -8.4f)),
+            ("lotus_2", "lotus", new Vector2(-6.6f, -7.4f)),
+            ("lotus_3", "lotus", new Vector2(-11.6f, -11.2f)),
+            ("lotus_4", "lotus", new Vector2(-12.4f, -5.2f)),
+            ("lotus_5", "lotus", new Vector2(-7.6f, -10.6f)),
+            ("palm_sugar_1", "palm_sugar", new Vector2(-17.1f, -3.4f)),
+            ("palm_sugar_2", "palm_sugar", new Vector2(17.9f, 0.6f)),
+            ("palm_sugar_3", "palm_sugar", new Vector2(-9.1f, 8.6f))
+        };
+
+        private static GameObject Place(Transform parent, string name, Sprite sprite, Vector2 pos, int order = 0)
+        {
+            var go = new GameObject(name);
+            // Parent first, then set the world position, so the final position is pos whatever the
+            // parent's transform.
+            go.transform.SetParent(parent, false);
+            go.transform.position = pos;
+            var sr = go.AddComponent<SpriteRenderer>();
+            sr.sprite = sprite;
+            sr.sortingOrder = order;
+            return go;
+        }
+
+        private static void Tiled(Transform parent, string name, Sprite sprite, Vector2 center, Vector2 size, int order)
+        {
+            var sr = Place(parent, name, sprite, center, order).GetComponent<SpriteRenderer>();
+            // In tiled mode, size is in world units and the tile repeats to fill it, not stretch.
+            sr.drawMode = SpriteDrawMode.Tiled;
+            sr.tileMode = SpriteTileMode.Continuous;
+            sr.size = size;
+        }
+
+        private static void Solid(GameObject go, Vector2 size, Vector2 offset)
+        {
+            // The offset is measured from the object's pivot. With the foot pivot, a positive y
+            // offset raises the box onto the sprite.
+            var col = go.AddComponent<BoxCollider2D>();
+            col.size = size;
+            col.offset = offset;
+        }
+
+        /// <summary>Invisible blocker used to keep the player inside the map.</summary>
+        private static void AddWall(Transform parent, Vector2 center, Vector2 size)
+        {
+            var go = new GameObject("Wall");
+            go.transform.SetParent(parent, false);
+            go.transform.position = center;
+            // No renderer is added, so the wall blocks movement without being drawn.
+            go.AddComponent<BoxCollider2D>().size = size;
+        }
+    }
+}
