@@ -1,4 +1,5 @@
 using KhmerAdventure.Audio;
+using KhmerAdventure.Data;
 using KhmerAdventure.NPC;
 using KhmerAdventure.Player;
 using KhmerAdventure.Quest;

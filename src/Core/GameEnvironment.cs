@@ -44,8 +44,9 @@ namespace KhmerAdventure.Core
             return env;
         }
 
-        // Fails safe: production unless told otherwise.
-        private static ApiEnvironment Detect() => ApiEnvironment.Production;
+        // Fails safe: production unless the build ships a BuildEnvironment resource naming another
+        // stage.
+        private static ApiEnvironment Detect() => Parse(Resources.Load<TextAsset>(BuildFileResource)?.text);
 
         [Serializable]
         public class GameConfig

@@ -105,7 +105,7 @@ namespace KhmerAdventure.UI
         /// </summary>
         private void Open(Panel next)
         {
-            if (next != panel) Audio.AudioManager.Play(next == Panel.None ? Audio.Sfx.PanelClose : Audio.Sfx.PanelOpen);
+            if (next != panel) Audio.AudioManager.Play(next == Panel.None ? Audio.Sfx.UiClose : Audio.Sfx.UiOpen);
             panel = next;
             UIState.PanelOpen = panel != Panel.None;
             // Dropping focus keeps a field from the previous panel from leaving "typing" stuck on.

@@ -44,6 +44,62 @@ namespace KhmerAdventure.World
             ("palm_sugar_3", "palm_sugar", new Vector2(-9.1f, 8.6f))
         };
 
+        /// <summary>
+        /// Builds the whole island under one "Village" object: ground, paths, fields, the pond,
+        /// houses, palms, the stupa and the edge walls. Nothing solid covers the spawn, an NPC
+        /// spot or a pickup.
+        /// </summary>
+        public static void Build(SpriteFactory art)
+        {
+            var root = new GameObject("Village").transform;
+            Vector2 spawn = Core.GameSession.SpawnPoint;
+
+            Tiled(root, "Grass", art.Grass, Bounds.center, Bounds.size, GroundOrder);
+
+            // Paths lead from the spawn to everyone and everything worth walking to.
+            foreach (var (_, spot) in NpcSpots) AddPath(root, art, spawn, spot);
+            AddPath(root, art, spawn, new Vector2(-11f, -6.6f));   // the lotus pond's bank
+            AddPath(root, art, spawn, new Vector2(0f, 9f));        // the stupa
+
+            Tiled(root, "Paddy", art.Paddy, new Vector2(12f, -9f), new Vector2(12f, 8f), FieldOrder);
+            Tiled(root, "Paddy", art.Paddy, new Vector2(-16f, 10f), new Vector2(8f, 6f), FieldOrder);
+
+            // The lotuses float on and around the pond; water is walkable in this village.
+            Place(root, "Pond", art.Pond, new Vector2(-11f, -10.6f), PondOrder);
+
+            // A stilt house behind each villager, its footprint just clear of where she stands.
+            foreach (var (id, spot) in NpcSpots)
+            {
+                var house = Place(root, "House (" + id + ")", art.House, spot + new Vector2(0f, 0.9f));
+                Solid(house, new Vector2(3.6f, 1.2f), new Vector2(0f, 0.6f));
+            }
+
+            // A sugar palm beside each palm sugar pickup, with only its trunk solid.
+            foreach (var (pickupId, icon, at) in Pickups)
+            {
+                if (icon != "palm_sugar") continue;
+                var palm = Place(root, "Sugar Palm (" + pickupId + ")", art.SugarPalm, at + new Vector2(1.3f, 0.4f));
+                Solid(palm, new Vector2(0.5f, 0.3f), new Vector2(0f, 0.15f));
+            }
+
+            var stupa = Place(root, "Stupa", art.Stupa, new Vector2(0f, 9f));
+            Solid(stupa, new Vector2(2.2f, 0.8f), new Vector2(0f, 0.4f));
+
+            AddWall(root, new Vector2(Bounds.xMin - 0.5f, Bounds.center.y), new Vector2(1f, Bounds.height + 2f));
+            AddWall(root, new Vector2(Bounds.xMax + 0.5f, Bounds.center.y), new Vector2(1f, Bounds.height + 2f));
+            AddWall(root, new Vector2(Bounds.center.x, Bounds.yMin - 0.5f), new Vector2(Bounds.width + 2f, 1f));
+            AddWall(root, new Vector2(Bounds.center.x, Bounds.yMax + 0.5f), new Vector2(Bounds.width + 2f, 1f));
+        }
+
+        /// <summary>An L-shaped path: across from `from`, then up or down to `to`.</summary>
+        private static void AddPath(Transform parent, SpriteFactory art, Vector2 from, Vector2 to)
+        {
+            const float width = 1.5f;
+            var corner = new Vector2(to.x, from.y);
+            Tiled(parent, "Path", art.Path, (from + corner) / 2f, new Vector2(Mathf.Abs(to.x - from.x) + width, width), PathOrder);
+            Tiled(parent, "Path", art.Path, (corner + to) / 2f, new Vector2(width, Mathf.Abs(to.y - from.y) + width), PathOrder);
+        }
+
         private static GameObject Place(Transform parent, string name, Sprite sprite, Vector2 pos, int order = 0)
         {
             var go = new GameObject(name);
