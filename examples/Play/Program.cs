@@ -48,7 +48,8 @@ while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
                               ?? buttons.FirstOrDefault(b => b.StartsWith(rest, StringComparison.OrdinalIgnoreCase));
                 if (caption == null) { Console.WriteLine($"No button '{rest}' on screen. Buttons: {string.Join(" | ", buttons)}"); break; }
                 Engine.Click(caption);
-                Run(1);
+                // The frame with the click, then one that draws what it led to.
+                Run(2);
                 break;
             case "type":
                 string[] field = rest.Split(' ', 2);

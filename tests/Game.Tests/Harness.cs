@@ -69,11 +69,12 @@ namespace KhmerAdventure.Tests
             Frames(1);
         }
 
+        /// <summary>The frame with the click, then one that draws what it led to.</summary>
         public static void Click(string caption)
         {
             Assert.Contains(caption, Texts("Button"));
             Engine.Click(caption);
-            Engine.Step();
+            Frames(2);
         }
 
         public static void Type(int field, string text)
