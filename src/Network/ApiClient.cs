@@ -190,7 +190,8 @@ namespace KhmerAdventure.Network
             // 0 means no HTTP response came back at all.
             if (req.responseCode == 0)
                 return "Can't reach the server at " + BaseUrl + ". Is `php artisan serve` running?";
-            if (req.responseCode == 401)
+            // A 401 from /login is a wrong email or password: the server's message says so below.
+            if (req.responseCode == 401 && !req.url.EndsWith("/login"))
                 return "Session expired. Please log in again.";
 
             try
