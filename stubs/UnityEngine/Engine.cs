@@ -66,7 +66,7 @@ namespace UnityEngine
         public static void Quit()
         {
             if (HasQuit) return;
-            SendAll("OnApplicationQuit");
+            foreach (var b in Behaviours.ToArray()) Send(b, "OnApplicationQuit");
             PlayerPrefs.Save();
             HasQuit = true;
         }
@@ -89,13 +89,13 @@ namespace UnityEngine
             QuitRequested = HasQuit = false;
         }
 
+        /// <summary>Lazy over a snapshot, so an object switched off earlier in the same pass is skipped.</summary>
         private static IEnumerable<MonoBehaviour> Live() =>
             Behaviours.ToArray().Where(b => b.gameObject.activeInHierarchy);
 
         private static void SendAll(string message)
         {
-            foreach (var b in Live())
-                if (b.gameObject.activeInHierarchy) Send(b, message);
+            foreach (var b in Live()) Send(b, message);
         }
 
         internal static void Broadcast(GameObject go, string message, bool root = false)

@@ -50,6 +50,17 @@ namespace KhmerAdventure.Tests
         public static void SetStatic(Type type, string field, object value) =>
             type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
 
+        /// <summary>What the action printed: log lines, sounds, opened links.</summary>
+        public static string Printed(Action action)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++) Engine.Step();

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using KhmerAdventure.Core;
 using KhmerAdventure.Data;
@@ -27,14 +25,15 @@ namespace KhmerAdventure.Tests
             Frames(1);
         }
 
-        private static string Printed(Action action)
+        /// <summary>Tab, then the form switched to "Create account", filled in and sent.</summary>
+        private static void Register(string name, string email)
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try { action(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
+            Press("tab");
+            Click("New here? Create an account");
+            Type(1, name);
+            Type(2, email);
+            Type(3, "secret");
+            Click("Register");
         }
 
         [Fact]
@@ -109,12 +108,7 @@ namespace KhmerAdventure.Tests
             using var server = new Server();
             Boot(fresh: true, apiUrl: server.Url);
             GameSession.Instance.Data.coins = 7;
-            Press("tab");
-            Click("New here? Create an account");
-            Type(1, "Bora");
-            Type(2, "bora@example.com");
-            Type(3, "secret");
-            Click("Register");
+            Register("Bora", "bora@example.com");
             Frames(2);
             Assert.Equal(7, server.GetProgress(ApiClient.Instance.Token).RootElement.GetProperty("coins").GetInt32());
         }
@@ -182,12 +176,7 @@ namespace KhmerAdventure.Tests
             var server = new Server();
             int port = server.Port;
             Boot(fresh: true, apiUrl: server.Url);
-            Press("tab");
-            Click("New here? Create an account");
-            Type(1, "Dara");
-            Type(2, "dara@example.com");
-            Type(3, "secret");
-            Click("Register");
+            Register("Dara", "dara@example.com");
             Assert.False(UpdateChecker.Instance.UpdateRequired);
 
             // The server is upgraded while the game runs.

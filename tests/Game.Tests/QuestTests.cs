@@ -239,12 +239,7 @@ namespace KhmerAdventure.Tests
         {
             Engine.Unload();
             SetStatic(typeof(GameDatabase), "quests", null);
-            var log = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(log);
-            try { Assert.Equal(2, GameDatabase.Quests.Count); }
-            finally { Console.SetOut(console); }
-            Assert.Equal("", log.ToString());
+            Assert.Equal("", Printed(() => Assert.Equal(2, GameDatabase.Quests.Count)));
 
             Assert.Equal("Lotus", GameDatabase.Item("lotus").name);
             Assert.Equal("mystery", GameDatabase.Item("mystery").name);
