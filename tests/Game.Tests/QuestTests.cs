@@ -104,6 +104,8 @@ namespace KhmerAdventure.Tests
         {
             Boot(fresh: true);
             Assert.Contains("Talk to Yeay Sophea", Texts("Label"));
+            // Her quest's marker floats over Yeay Sophea.
+            Assert.Contains("!", Texts("Label"));
             QuestManager.Instance.Accept(GameDatabase.Quest("lotus_offering"));
             StandAt(VillageBuilder.Pickups[0].at);
 
@@ -113,6 +115,7 @@ namespace KhmerAdventure.Tests
             Assert.Contains("<b>A Lotus Offering</b>", labels);
             Assert.Contains("Pick lotus flowers at the pond: 1/5", labels);
             Assert.Contains("Lotus 1/5", Texts("Box"));
+            Assert.Contains(labels, l => l.StartsWith("WASD / Arrows: move"));
             // The progress bar is a fifth of its 356-unit track.
             Assert.Contains(Engine.Drawn, i => i.Kind == "Texture" && Math.Abs(i.Rect.width - 356f / 5) < 0.01f);
         }

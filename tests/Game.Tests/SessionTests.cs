@@ -19,6 +19,7 @@ namespace KhmerAdventure.Tests
             Assert.True(AudioManager.Muted);
             Assert.Equal(0f, AudioListener.volume);
             Assert.Contains("Sound off (M)", Texts("Box"));
+            Assert.DoesNotContain("[sound]", Printed(() => Hold("d", 30)));
 
             Restart();
             Assert.True(AudioManager.Muted);
@@ -27,6 +28,11 @@ namespace KhmerAdventure.Tests
             Press("m");
             Assert.False(AudioManager.Muted);
             Assert.Equal(1f, AudioListener.volume);
+
+            Press("escape");
+            Click("Sound: On  [M]");
+            Assert.True(AudioManager.Muted);
+            Assert.Contains("Sound: Off  [M]", Texts("Button"));
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace KhmerAdventure.Tests
             Boot(fresh: true);
             float cameraX = Camera.main.transform.position.x;
 
-            Hold("d", 30);
+            Assert.Contains("[sound] sfx_step_", Printed(() => Hold("d", 30)));
             Assert.True(PlayerAt.x > GameSession.SpawnPoint.x + 1.5f);
             Assert.Equal(GameSession.SpawnPoint.y, PlayerAt.y, 3);
             Assert.True(Camera.main.transform.position.x > cameraX + 1f);
