@@ -47,7 +47,7 @@ namespace KhmerAdventure.Core
         public void SnapToTarget()
         {
             if (Target == null) return;
-            var wanted = ClampToBounds(Target.position);
+            var wanted = ClampToBounds(Target.position + Vector3.up * 0.5f); // the same look point as LateUpdate
             wanted.z = transform.position.z;
             transform.position = wanted;
             // Zeroing velocity stops leftover momentum carrying the camera past after a jump.

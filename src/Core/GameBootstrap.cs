@@ -160,7 +160,10 @@ namespace KhmerAdventure.Core
 
             // z -10 keeps the camera in front of sprites at z 0; LateUpdate keeps this depth.
             cam.transform.position = new Vector3(target.position.x, target.position.y, -10f);
-            var follow = cam.GetComponent<CameraFollow>() ?? cam.gameObject.AddComponent<CameraFollow>();
+            // An explicit == null check, not ??: the engine's missing component compares equal to
+            // null without being null.
+            var follow = cam.GetComponent<CameraFollow>();
+            if (follow == null) follow = cam.gameObject.AddComponent<CameraFollow>();
             follow.Target = target;
             follow.Bounds = VillageBuilder.Bounds;
             // Snap so the first frame doesn't glide in from the old camera position.

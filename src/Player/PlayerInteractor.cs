@@ -32,7 +32,7 @@ namespace KhmerAdventure.Player
             DialogueController dialogue = DialogueController.Instance;
             // An open dialogue takes the key press, so talking never starts a second interaction
             // with whatever is nearest.
-            if (dialogue.IsOpen)
+            if (dialogue != null && dialogue.IsOpen)
             {
                 dialogue.Advance();
             }

@@ -40,11 +40,16 @@ namespace KhmerAdventure.UI
         private static UpdateChecker Updates => UpdateChecker.Instance;
         private static bool UpdateRequired => Updates.UpdateRequired;
 
-        private void OnEnable() => Notifications.Posted += AddToast;
+        private void OnEnable()
+        {
+            Notifications.Posted += AddToast;
+            // Subscribed on each enable, since OnDisable removes it. The checker may be gone, so
+            // both are guarded.
+            if (Updates != null) Updates.Changed += OnUpdateInfo;
+        }
         private void OnDisable()
         {
             Notifications.Posted -= AddToast;
-            // Start, not OnEnable, subscribes this handler, so this unsubscribe is guarded.
             if (Updates != null) Updates.Changed -= OnUpdateInfo;
         }
 
@@ -55,8 +60,6 @@ namespace KhmerAdventure.UI
             toasts.Add((text, Time.unscaledTime + 3.0f));
             if (toasts.Count > 4) toasts.RemoveAt(0);
         }
-
-        private void Start() => Updates.Changed += OnUpdateInfo;
 
         private void OnUpdateInfo()
         {
@@ -253,7 +256,7 @@ namespace KhmerAdventure.UI
         private void DrawDialogue(float w, float h)
         {
             var dialogue = DialogueController.Instance;
-            if (!dialogue.IsOpen) return;
+            if (dialogue == null || !dialogue.IsOpen) return;
 
             // At most 760 wide, with a 20-unit margin each side on narrow screens.
             float bw = Mathf.Min(760f, w - 40f);

@@ -178,6 +178,10 @@ namespace KhmerAdventure.Tests
             Boot(fresh: true, apiUrl: server.Url);
             Register("Dara", "dara@example.com");
             Assert.False(UpdateChecker.Instance.UpdateRequired);
+            // The HUD disabled and enabled again still hears the 426.
+            var hud = UnityEngine.Object.FindAnyObjectByType<GameHud>().gameObject;
+            hud.SetActive(false);
+            hud.SetActive(true);
 
             // The server is upgraded while the game runs.
             server.Dispose();

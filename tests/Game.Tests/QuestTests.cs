@@ -118,6 +118,11 @@ namespace KhmerAdventure.Tests
             Assert.Contains(labels, l => l.StartsWith("WASD / Arrows: move"));
             // The progress bar is a fifth of its 356-unit track.
             Assert.Contains(Engine.Drawn, i => i.Kind == "Texture" && Math.Abs(i.Rect.width - 356f / 5) < 0.01f);
+
+            // With no dialogue controller the HUD still draws, key help included.
+            typeof(DialogueController).GetProperty("Instance").SetValue(null, null);
+            Frames(1);
+            Assert.Contains(Texts("Label"), l => l.StartsWith("WASD / Arrows: move"));
         }
 
         [Fact]
