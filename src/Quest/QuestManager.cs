@@ -34,7 +34,7 @@ namespace KhmerAdventure.Quest
             // only changes its state.
             QuestRecord record = Record(quest.id);
             if (record == null) return QuestState.NotStarted;
-            if (record.state == "completed") return QuestState.Completed;
+            if (record.state == SaveData.Completed) return QuestState.Completed;
             // Active and ReadyToTurnIn are worked out from the backpack on every call. With a
             // count of 5, holding 5 makes it ready, and losing one makes it Active again.
             return Have(quest) >= quest.objective.count ? QuestState.ReadyToTurnIn : QuestState.Active;
@@ -53,7 +53,7 @@ namespace KhmerAdventure.Quest
             // An empty requires list makes All return true, so a quest with no prerequisites is
             // available from the start.
             return StateOf(quest) == QuestState.NotStarted
-                   && quest.requires.All(id => Record(id)?.state == "completed");
+                   && quest.requires.All(id => Record(id)?.state == SaveData.Completed);
         }
 
         /// <summary>Quests worth showing in the tracker: everything begun, or
@@ -96,7 +96,7 @@ namespace KhmerAdventure.Quest
         public void Accept(QuestDefinition quest)
         {
             if (!IsAvailable(quest)) return;
-            Session.Data.quests.Add(new QuestRecord { id = quest.id, state = "active" });
+            Session.Data.quests.Add(new QuestRecord { id = quest.id, state = SaveData.Active });
             Session.NotifyChanged();
             Notifications.Post("Quest started: " + quest.title);
             AudioManager.Play(Sfx.QuestStart);
@@ -150,7 +150,7 @@ namespace KhmerAdventure.Quest
             // Only the objective count is removed. Pieces beyond it stay in the backpack.
             PlayerInventory.Remove(quest.objective.item, quest.objective.count);
             // Record cannot be null here: ReadyToTurnIn needs a record.
-            Record(quest.id).state = "completed";
+            Record(quest.id).state = SaveData.Completed;
 
             Session.Data.coins += quest.reward.coins;
             foreach (ItemStack stack in quest.reward.items)
