@@ -60,7 +60,7 @@ namespace KhmerAdventure.World
                 ["yeay_sophea"] = Grandma,
                 ["ta_vuthy"] = Grandpa
             };
-            // Keys must match the icon strings in VillageBuilder.Pickups.
+            // Keys must match the icon strings in items.json.
             items = new Dictionary<string, Sprite>
             {
                 ["lotus"] = Lotus,

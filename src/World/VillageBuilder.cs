@@ -31,8 +31,8 @@ namespace KhmerAdventure.World
             ("ta_vuthy", new Vector2(8.6f, 2.4f))
         };
 
-        /// <summary>(objective id, icon, position)</summary>
-        public static readonly (string id, string icon, Vector2 at)[] Pickups =
+        /// <summary>(pickup id, item id, position)</summary>
+        public static readonly (string id, string item, Vector2 at)[] Pickups =
         {
             ("lotus_1", "lotus", new Vector2(-15.4f, -8.4f)),
             ("lotus_2", "lotus", new Vector2(-6.6f, -7.4f)),
@@ -75,9 +75,9 @@ namespace KhmerAdventure.World
             }
 
             // A sugar palm beside each palm sugar pickup, with only its trunk solid.
-            foreach (var (pickupId, icon, at) in Pickups)
+            foreach (var (pickupId, item, at) in Pickups)
             {
-                if (icon != "palm_sugar") continue;
+                if (item != "palm_sugar") continue;
                 var palm = Place(root, "Sugar Palm (" + pickupId + ")", art.SugarPalm, at + new Vector2(1.3f, 0.4f));
                 Solid(palm, new Vector2(0.5f, 0.3f), new Vector2(0f, 0.15f));
             }

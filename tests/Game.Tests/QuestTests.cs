@@ -23,7 +23,7 @@ namespace KhmerAdventure.Tests
 
         private static void Collect(string item)
         {
-            foreach (var (_, icon, at) in VillageBuilder.Pickups.Where(p => p.icon == item)) StandAt(at);
+            foreach (var (_, _, at) in VillageBuilder.Pickups.Where(p => p.item == item)) StandAt(at);
         }
 
         [Fact]
