@@ -16,7 +16,7 @@ namespace KhmerAdventure.Audio
         static readonly int[] Pentatonic = { 0, 2, 4, 7, 9 };
 
         // Durations are in eighth notes. -1 is a rest; degrees are steps of the Pentatonic scale.
-        static readonly (int degree, int beats)[] Melody =
+        static readonly (int degree, int eighths)[] Melody =
         {
             (4, 2), (5, 2), (4, 1), (3, 1), (2, 2), (3, 2), (4, 1), (3, 1), (2, 4),
             (1, 2), (2, 2), (3, 1), (4, 1), (5, 2), (4, 6),
@@ -52,15 +52,15 @@ namespace KhmerAdventure.Audio
         static AudioClip DrawVillageMusic(System.Random rng)
         {
             float beat = 60f / Bpm;
-            // An eighth note: 60 / 104 ≈ 0.577 s per beat, so phrase ≈ 0.288 s.
-            float phrase = beat / 2f;
+            // An eighth note: 60 / 104 ≈ 0.577 s per beat, so eighth ≈ 0.288 s.
+            float eighth = beat / 2f;
             int total = 0;
             // The melody sums to 64 eighths: 8 bars, about 18.5 s.
-            foreach (var note in Melody) total += note.beats;
+            foreach (var note in Melody) total += note.eighths;
 
             // Wrap folds ringing tails past the end back onto the start, so the loop has no gap or
             // cut-off at the seam.
-            var mix = new Mix(total * phrase, wrap: true);
+            var mix = new Mix(total * eighth, wrap: true);
 
             float at = 0f;
             foreach (var note in Melody)
@@ -69,10 +69,10 @@ namespace KhmerAdventure.Audio
                 {
                     // Degrees past 4 climb an octave: degree 7 gives MIDI 72 + 12 + 4 = 88.
                     float frequency = Freq(72, note.degree);
-                    float end = at + note.beats * phrase;
+                    float end = at + note.eighths * eighth;
                     // Notes of four or more eighths become a tremolo struck every sixteenth of a
                     // beat. Shorter notes set the step to their full length, so they strike once.
-                    float strike = note.beats >= 4f ? phrase / 4f : note.beats * phrase;
+                    float strike = note.eighths >= 4 ? eighth / 4f : note.eighths * eighth;
                     // The 0.01 s margin stops float drift from adding a strike at the note's very
                     // end.
                     for (float t = at; t < end - 0.01f; t += strike)
@@ -85,22 +85,22 @@ namespace KhmerAdventure.Audio
                     }
                 }
 
-                at += note.beats * phrase;
+                at += note.eighths * eighth;
             }
 
             // Integer division; leftover eighths beyond whole bars would get no percussion.
             int bars = total / 8;
             for (int bar = 0; bar < bars; bar++)
             {
-                float t = bar * 8 * phrase;
+                float t = bar * 8 * eighth;
                 Gong(mix, t, Midi(48), 0.22f);
-                Gong(mix, t + 4f * phrase, Midi(43), 0.15f);
+                Gong(mix, t + 4f * eighth, Midi(43), 0.15f);
                 Skor(mix, t, 0.45f);
-                Skor(mix, t + 4f * phrase, 0.32f);
+                Skor(mix, t + 4f * eighth, 0.32f);
                 // Odd bars add a pickup drum on the last eighth.
-                if (bar % 2 == 1) Skor(mix, t + 7f * phrase, 0.22f);
+                if (bar % 2 == 1) Skor(mix, t + 7f * eighth, 0.22f);
                 for (int slot = 0; slot < 4; slot++)
-                    Ching(mix, rng, t + slot * 2 * phrase, slot % 2 == 1, slot % 2 == 1 ? 0.07f : 0.05f);
+                    Ching(mix, rng, t + slot * 2 * eighth, slot % 2 == 1, slot % 2 == 1 ? 0.07f : 0.05f);
             }
 
             return mix.ToClip("village_music", 0.85f);
