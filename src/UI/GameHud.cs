@@ -75,7 +75,7 @@ namespace KhmerAdventure.UI
         {
             // Expired toasts are cleared before the update check, so they still disappear while
             // play is blocked.
-            toasts.RemoveAll(t => t.ExpiresAt < Time.unscaledTime);
+            toasts.RemoveAll(t => t.expiresAt < Time.unscaledTime);
 
             if (UpdateRequired) return; // nothing else may take the game until it is fixed
 
@@ -169,12 +169,12 @@ namespace KhmerAdventure.UI
             if (cam == null) return;
 
             // Floating markers over interactables that have one.
-            foreach (var marker in Interactable.All)
+            foreach (var interactable in Interactable.All)
             {
-                if (string.IsNullOrEmpty(marker.Marker)) continue;
+                if (string.IsNullOrEmpty(interactable.Marker)) continue;
                 // Markers bob 0.25 ± 0.08 world units above their anchor.
-                Vector2 position = ToGui(cam, marker.LabelAnchor + Vector3.up * (0.25f + Mathf.Sin(Time.time * 4f) * 0.08f), scale);
-                GUI.Label(new Rect(position.x - 20, position.y - 30, 40, 40), marker.Marker, this.marker);
+                Vector2 position = ToGui(cam, interactable.LabelAnchor + Vector3.up * (0.25f + Mathf.Sin(Time.time * 4f) * 0.08f), scale);
+                GUI.Label(new Rect(position.x - 20, position.y - 30, 40, 40), interactable.Marker, marker);
             }
 
             // "Press E" bubble above whatever the player can talk to.
@@ -327,7 +327,7 @@ namespace KhmerAdventure.UI
                 // frame is drawn.
                 var icon = Art != null ? Art.ItemIcon(item.icon) : null;
 
-                Rect iconBox = new Rect(x, y + 8 - 4, 40, 40);
+                Rect iconBox = new Rect(x, y + 4, 40, 40);
                 GUI.DrawTexture(iconBox, panelTex);
                 if (icon != null) DrawSprite(iconBox, icon);
 
@@ -533,7 +533,7 @@ namespace KhmerAdventure.UI
         private GUIStyle label, small, title, bubble, marker, toast, dialogueText;
         private Texture2D panelTex, barTex;
         private bool stylesReady;
-        private readonly System.Collections.Generic.List<(string text, float ExpiresAt)> toasts = new System.Collections.Generic.List<(string, float)>();
+        private readonly System.Collections.Generic.List<(string text, float expiresAt)> toasts = new System.Collections.Generic.List<(string, float)>();
 
         /// <summary>
         /// GUI.skin is only usable inside OnGUI, so styles are built on the first OnGUI call
